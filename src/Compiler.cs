@@ -128,7 +128,7 @@ namespace BlazorCompiler.Pages
         public string LastHash { get; set; }
         public string InputCode { get; set; }
         public string OutputCode { get; set; }
-        public GreyHackDebugger GreyHackDebugger { get; set; }
+        public GreyHackDebugger GreyHackDebugger { get; set; } = new GreyHackDebugger();
 
         public bool Optimize
         {
@@ -465,11 +465,11 @@ namespace BlazorCompiler.Pages
             ToastArea.CreateToast(toast);
         }
 
-        private void CompileAndShow()
+        private async Task CompileAndShow()
         {
             // Compile already does nothing on empty or whitespace input; this second check keeps
             // the dialog from opening with stale or empty output.
-            Compile();
+            await UpdateCode();
 
             if (string.IsNullOrWhiteSpace(InputCode))
             {
