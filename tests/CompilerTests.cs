@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using BlazorCompiler.Pages;
 using Bunit;
 using GreyHackTools;
-using GreyHackTools.Debugger;
 using Xunit;
 
 namespace BlazorCompiler.Tests
@@ -19,21 +17,6 @@ namespace BlazorCompiler.Tests
             return context.Render<Compiler>().Instance.InputCode;
         }
 
-        /// <summary>
-        /// Runs GreyScript in the debugger; returns what it printed and the interpreter's errors.
-        /// </summary>
-        public static (List<string> printed, List<string> errors) Run(string code)
-        {
-            var printed = new List<string>();
-            var errors = new List<string>();
-            var debugger = new GreyHackDebugger();
-            debugger.Interpreter.standardOutput = printed.Add;
-            debugger.Interpreter.errorOutput = errors.Add;
-            debugger.Started += started => started.Interpreter.Reset(code);
-            debugger.Start();
-            return (printed, errors);
-        }
-
         private static string Compile(string code, bool optimize = false, GreyHackCompiler.Settings settings = 0)
         {
             Assert.True(GreyHackCompiler.TryCompile(code, out string output, optimize, settings), output);
@@ -47,7 +30,7 @@ namespace BlazorCompiler.Tests
         {
             string output = Compile(Sample(), true, settings);
 
-            Assert.Equal(new[] { "hello world" }, Run(output).printed);
+            Assert.Equal(new[] { "started", "print hello world", "ended" }, DebuggerTests.Events(output));
             Assert.Equal(settings != 0, output.Contains(".Encrypt"));
             Assert.DoesNotContain("XOR", output);
             Assert.DoesNotContain("\t", output);
@@ -86,7 +69,7 @@ while n > 2
 end while".Replace("\r", "");
 
             Assert.Equal(expected, Compile(source));
-            Assert.Equal(new[] { "five ^^ {2", "4", "x\"--" }, Run(Compile(source)).printed);
+            Assert.Equal(new[] { "started", "print five ^^ {2", "print 4", "print x\"--", "ended" }, DebuggerTests.Events(Compile(source)));
         }
 
         [Fact]

@@ -7,7 +7,10 @@ namespace BlazorCompiler.Tests
 {
     public class DebuggerTests
     {
-        private static List<string> Events(string code)
+        /// <summary>
+        /// Runs GreyScript in the debugger; returns its events, printed lines and error lines in order.
+        /// </summary>
+        public static List<string> Events(string code)
         {
             var events = new List<string>();
             var debugger = new GreyHackDebugger();
