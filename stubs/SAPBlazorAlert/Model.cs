@@ -26,11 +26,10 @@ namespace SAPBlazorAlert.Model
     }
 
     /// <summary>
-    /// Where a new toast goes: below the ones shown, or above them.
+    /// New toasts go below the ones shown.
     /// </summary>
     public enum SAPToastDirection
     {
-        Down,
-        Up
+        Down
     }
 }

@@ -43,8 +43,7 @@ namespace SAPBlazorAlert
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "div");
-            builder.AddAttribute(1, "style", "position: fixed; top: 10px; right: 10px; z-index: 2000; display: flex; flex-direction: "
-                + (SAPToastDirection == SAPToastDirection.Down ? "column" : "column-reverse"));
+            builder.AddAttribute(1, "style", "position: fixed; top: 10px; right: 10px; z-index: 2000; display: flex; flex-direction: column");
             foreach (var toast in toasts)
             {
                 string color = toast.AlertType switch { SAPAlertType.Danger => "red", SAPAlertType.Success => "limegreen", _ => "deepskyblue" };
