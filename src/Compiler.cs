@@ -394,8 +394,7 @@ namespace BlazorCompiler.Pages
         {
             if (Page == EMainPage.Gpp)
             {
-                string value = await js.InvokeAsync<string>("editor.getValue");
-                InputCode = value;
+                InputCode = await js.InvokeAsync<string>("editor.getValue");
             }
             Compile();
         }
@@ -417,8 +416,7 @@ namespace BlazorCompiler.Pages
                 switch (oldPage)
                 {
                     case EMainPage.Gpp:
-                        var s = await js.InvokeAsync<string>("editor.getValue");
-                        InputCode = s;
+                        InputCode = await js.InvokeAsync<string>("editor.getValue");
                         Compile();
                         // After a failed compile OutputCode still receives the compiler's output,
                         // so the editor shows whatever TryCompile returned.
