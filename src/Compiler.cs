@@ -482,12 +482,12 @@ namespace BlazorCompiler.Pages
                 return;
             }
 
-            string hash = "";
+            string hash = MD5.Calculate(Encoding.UTF8.GetBytes(InputCode));
 
             // Skips recompiling when the source hash, flag settings and optimize switch all match
             // the last run. The toast for a failed compile therefore appears only once until
             // something changes.
-            if ((hash = MD5.Calculate(Encoding.UTF8.GetBytes(InputCode))) == LastHash && LastSettings == Settings && LastOptimize == Optimize)
+            if (hash == LastHash && LastSettings == Settings && LastOptimize == Optimize)
                 return;
             // The cache key is stored before compiling, so a failed compile is also cached and is
             // not retried until the input or options change.
