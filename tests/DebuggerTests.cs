@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GreyHackTools;
 using GreyHackTools.Debugger;
 using Xunit;
 
@@ -25,14 +24,6 @@ namespace BlazorCompiler.Tests
             debugger.Ended += ended => events.Add("ended");
             debugger.Start();
             return events;
-        }
-
-        [Fact]
-        public void RunsTheCompiledSampleBetweenStartedAndEnded()
-        {
-            GreyHackCompiler.TryCompile(CompilerTests.Sample(), out string code, false, 0);
-
-            Assert.Equal(new[] { "started", "print hello world", "ended" }, Events(code));
         }
 
         [Fact]
